@@ -30,7 +30,7 @@ namespace UniExpTools
             string result = "";
             // A name at the very start has no leading ';', so the search starts from the beginning
             // of the text.
-            if (Source.IndexOf(Name) == 0)
+            if (Source.IndexOf(Name + ":") == 0)
             {
                 result = Source;
             }
