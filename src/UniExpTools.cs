@@ -283,8 +283,8 @@ namespace UniExpTools
 
         /// <summary>
         /// True only if every condition holds. An empty condition set is true. A named variable
-        /// that is missing or not numeric (invariant culture) makes the result false, even for a
-        /// plain text comparison.
+        /// that is missing makes the result false, and one that is not numeric (invariant culture)
+        /// fails every numeric condition.
         /// </summary>
         public bool IfMeetConditions(Dictionary<String, String> GlobalVariables,
             Dictionary<String, String> Conditions)
@@ -304,7 +304,8 @@ namespace UniExpTools
                 else
                 {
                     if (!double.TryParse(GlobalVariables[Name],
-                        NumberStyles.Float, NumberFormatInfo.InvariantInfo, out doubleVariable))
+                        NumberStyles.Float, NumberFormatInfo.InvariantInfo, out doubleVariable)
+                        && "<>=".IndexOf(Conditions[Name][0]) >= 0)
                     {
                         return false;
                     }
