@@ -509,7 +509,7 @@ namespace UniExpTools
 
         /// <summary>
         /// True for an optional leading sign followed by digits and dots, with 'E'/'e' allowed only
-        /// when a digit or dot follows. A single character must be a digit. Dots are not counted,
+        /// when a digit, dot or signed digit follows. A single character must be a digit. Dots are not counted,
         /// so "1.2.3" passes. An empty string throws.
         /// </summary>
         public bool IsNum(string Expression)
@@ -524,7 +524,16 @@ namespace UniExpTools
                     if ((Expression[j] == 'E' || Expression[j] == 'e')
                         && j != Expression.Length - 1
                         && (Char.IsDigit(Expression[j + 1])
-                        || Expression[j + 1] == '.'))
+                        || Expression[j + 1] == '.'
+                        || Expression[j + 1] == '+' || Expression[j + 1] == '-'))
+                    {
+                        continue;
+                    }
+                    // A sign belongs to the number only right after its 'E' or 'e', as in "1E-5".
+                    if ((Expression[j] == '+' || Expression[j] == '-')
+                        && (Expression[j - 1] == 'E' || Expression[j - 1] == 'e')
+                        && j != Expression.Length - 1
+                        && Char.IsDigit(Expression[j + 1]))
                     {
                         continue;
                     }
@@ -602,9 +611,9 @@ namespace UniExpTools
                                 // at i=0, reduces 2*3 to 6, and then 1+6 gives 7.
                                 if (Elements.Count > 3)
                                 {
-                                    // i == Count-4 means the right operand at i+2 is the last
-                                    // token, since Count-1 == i+3 would be out of range.
-                                    if (i != Elements.Count - 4
+                                    // i == Count-3 means the right operand at i+2 is the last
+                                    // token, so there is no token at i+3 to look at.
+                                    if (i != Elements.Count - 3
                                         && Elements[i + 3][0] != ')'
                                         && Elements[i + 3][0] != '+'
                                         && Elements[i + 3][0] != '-')
@@ -620,7 +629,7 @@ namespace UniExpTools
                                 // first.
                                 if (Elements.Count > 3)
                                 {
-                                    if (i != Elements.Count - 4
+                                    if (i != Elements.Count - 3
                                         && Elements[i + 3][0] != ')'
                                         && Elements[i + 3][0] != '+'
                                         && Elements[i + 3][0] != '-')
@@ -937,16 +946,17 @@ namespace UniExpTools
                         Divided = true;
                         continue;
                     }
-                    if (j > 0)
+                    // A sign at the start of the remaining text is unary, except right after ')'.
+                    if (j > 0 || (Result.Count > 0 && Result[Result.Count - 1] == ")"))
                     {
                         if (Expression[j] == '+' || Expression[j] == '-')
                         {
                             // A sign directly after 'E' or 'e' belongs to an exponent, as in
                             // "1E-5", and must stay in the number token.
-                            if (Expression[j - 1] != 'E' && Expression[j - 1] != 'e')
+                            if (j == 0 || (Expression[j - 1] != 'E' && Expression[j - 1] != 'e'))
                             {
                                 string DividedElement = Expression.Substring(0, j);
-                                Result.Add(DividedElement);
+                                if (!String.IsNullOrEmpty(DividedElement)) { Result.Add(DividedElement); }
                                 DividedElement = Expression.Substring(j, 1);
                                 Result.Add(DividedElement);
                                 Expression = Expression.Substring(j + 1);
@@ -992,7 +1002,7 @@ namespace UniExpTools
             {
                 if (Result[i][0] == '-' && Result[i].Length <= 1)
                 {
-                    if (IsNum(Result[i + 1]))
+                    if (IsNum(Result[i + 1]) && Result[i + 1][0] != '+' && Result[i + 1][0] != '-')
                     {
                         Result[i] = "+";
                         Result[i + 1] = "-" + Result[i + 1];
