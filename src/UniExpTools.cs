@@ -509,8 +509,8 @@ namespace UniExpTools
 
         /// <summary>
         /// True for an optional leading sign followed by digits and dots, with 'E'/'e' allowed only
-        /// when a digit, dot or signed digit follows. A single character must be a digit. Dots are not counted,
-        /// so "1.2.3" passes. An empty string throws.
+        /// when a digit, dot or signed digit follows. A single character must be a digit. Dots are
+        /// not counted, so "1.2.3" passes. An empty string throws.
         /// </summary>
         public bool IsNum(string Expression)
         {
