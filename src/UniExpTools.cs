@@ -22,11 +22,11 @@ namespace UniExpTools
 
         /// <summary>
         /// Returns the value of Name in "a:1;b:2" style text, e.g. Name "b" gives "2". Returns ""
-        /// when "Name:" does not occur. The value ends at the next ';' or at the end of the text.
+        /// when Name is not a name in it. The value ends at the next ';' or at the end of the text.
         /// </summary>
         public string GetValueByNameFromPairsText(string Source, string Name)
         {
-            if (!Source.Contains(Name + ":")) { return ""; }
+            if (Source.IndexOf(Name + ":") != 0 && !Source.Contains(";" + Name + ":")) { return ""; }
             string result = "";
             // A name at the very start has no leading ';', so the search starts from the beginning
             // of the text.

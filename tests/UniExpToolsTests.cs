@@ -71,6 +71,7 @@ namespace UniExpToolsTests
             Assert.Equal("1", Tools.GetValueByNameFromPairsText("a:1;b:2", "a"));
             Assert.Equal("2", Tools.GetValueByNameFromPairsText("a:1;b:2", "b"));
             Assert.Equal("", Tools.GetValueByNameFromPairsText("a:1;b:2", "c"));
+            Assert.Equal("", Tools.GetValueByNameFromPairsText("xa:1;b:2", "a"));
         }
 
         [Fact]
