@@ -1133,12 +1133,12 @@ namespace UniExpTools
                     MenuStrip ms = (MenuStrip)c;
                     if (ms.Items.Count > 0)
                     {
-                        foreach (ToolStripMenuItem tsmi in ms.Items)
+                        foreach (ToolStripItem tsmi in ms.Items)
                         {
                             resources.ApplyResources(tsmi, tsmi.Name);
-                            if (tsmi.DropDownItems.Count > 0)
+                            if (tsmi is ToolStripDropDownItem && ((ToolStripDropDownItem)tsmi).DropDownItems.Count > 0)
                             {
-                                foreach (ToolStripMenuItem tsmiinner in tsmi.DropDownItems)
+                                foreach (ToolStripItem tsmiinner in ((ToolStripDropDownItem)tsmi).DropDownItems)
                                 {
                                     resources.ApplyResources(tsmiinner, tsmiinner.Name);
                                 }

@@ -184,6 +184,7 @@ namespace UniExpToolsTests
                 Tools.SetLanguage(Form, typeof(DemoForm));
                 Assert.Equal("Demo", Form.Text);
                 Assert.Equal("OK", Form.OkButton.Text);
+                Assert.Equal("Exit", Form.ExitItem.Text);
                 Assert.Equal("en-US", Thread.CurrentThread.CurrentUICulture.Name);
             }
         }
