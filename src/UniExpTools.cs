@@ -704,17 +704,16 @@ namespace UniExpTools
                                 break;
                             }
                         }
-                        // Two-argument form: atan2 ( X , Y ) needs tokens i..i+5, with the comma
-                        // at i+3. The first listed argument is passed as Math.Atan2's first (y)
-                        // parameter.
+                        // Two-argument form: atan2 ( y , x ) needs tokens i..i+5, with the comma
+                        // at i+3. The arguments go to Math.Atan2 in the same order.
                         if (Elements[i] == "atan2")
                         {
                             if (i + 5 > Elements.Count - 1) { return false; }
                             if (Elements[i + 1][0] == '(' && Elements[i + 5][0] == ')')
                             {
-                                double X = Convert.ToDouble(Elements[i + 2]);
-                                double Y = Convert.ToDouble(Elements[i + 4]);
-                                Elements[i] = (Math.Atan2(X, Y)).ToString();
+                                double Y = Convert.ToDouble(Elements[i + 2]);
+                                double X = Convert.ToDouble(Elements[i + 4]);
+                                Elements[i] = (Math.Atan2(Y, X)).ToString();
                                 DoSomething = true;
                                 Elements.RemoveAt(i + 5);
                                 Elements.RemoveAt(i + 4);
