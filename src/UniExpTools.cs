@@ -471,20 +471,19 @@ namespace UniExpTools
 
             foreach (char C in str)
             {
-                // 48-57 are the character codes of '0'-'9', 46 is '.' and 45 is '-'.
-                if (Convert.ToInt32(C) <= 57 && Convert.ToInt32(C) >= 48)
+                if (C <= '9' && C >= '0')
                 {
                     NumStr = NumStr + C;
                     HaveDigital = true;
                     continue;
                 }
-                if (!HavePoint && Convert.ToInt32(C) == 46)
+                if (!HavePoint && C == '.')
                 {
                     NumStr = NumStr + C;
                     HavePoint = true;
                     continue;
                 }
-                if (!HaveDigital && Convert.ToInt32(C) == 45)
+                if (!HaveDigital && C == '-')
                 {
                     if (!HaveDigital && (HaveMin || HavePoint))
                     {
